@@ -114,8 +114,8 @@ namespace Chip8Compiler
                     // appending it or moving the address.
                     if (!_instructions[i].InstrOK) BuildInstruction(_instructions[i].Instr, _instructions[i]);
 
-                    // Listing address is the index times two plus 200, so entry 3 is shown as 206.
-                    hex += $"{i * 2 + 200} :\t{new string(_instructions[i].RawData)}\n";
+                    // Each entry is two bytes from 0x200, shown in hex, so entry 5 is shown as 20A.
+                    hex += $"{i * 2 + 0x200:X} :\t{new string(_instructions[i].RawData)}\n";
                     _currentLine++;
                 }
 
@@ -253,10 +253,12 @@ namespace Chip8Compiler
                 // leaves it for the second pass.
                 if (instr.Access[1] != Register.None || _jumpTable.ContainsKey(instrSplit[2])) instr.InstrOK = true;
             }
-            else if (instr.Access[0] == Register.Delay)
+            else if (instr.Access[0] == Register.Delay || instr.Access[0] == Register.Sound)
             {
-                instr._rawData = new char[4] { 'F', '\0', '1', '5' };
+                // FX15 sets the delay timer and FX18 the sound timer from VX.
+                instr._rawData = new char[4] { 'F', '\0', '1', instr.Access[0] == Register.Delay ? '5' : '8' };
                 instr._rawData[1] = Helpers.ToHexSingle(instr.Value[1]);
+                instr.InstrOK = true;
             }
         }
 
@@ -348,7 +350,7 @@ namespace Chip8Compiler
             for (int i = 1; i < instrSplit.Length; i++)
             {
                 if (instrSplit[i] == "#delay") instr.Access[i - 1] = Register.Delay;
-                else if (instrSplit[i] == "#sound") instr.Access[i - 1] = Register.Delay;
+                else if (instrSplit[i] == "#sound") instr.Access[i - 1] = Register.Sound;
                 else if (instrSplit[i] == "#i") instr.Access[i - 1] = Register.I;
                 else if (Helpers.IsRegister(instrSplit[i], out val)) instr.Access[i - 1] = Register.V;
                 else if (Helpers.ParseNumber(instrSplit[i], out val)) instr.Access[i - 1] = Register.Value;
@@ -445,7 +447,8 @@ namespace Chip8Compiler
                         SET(instrSplit, i);
                         // SET leaves the first digit unset in some branches, so it is chosen here
                         // from the operand kinds.
-                        if (i.Access[1] == Register.V)
+                        if (i.Access[0] == Register.Delay || i.Access[0] == Register.Sound) i._rawData[0] = 'F';
+                        else if (i.Access[1] == Register.V)
                         {
                             i._rawData[0] = '8';
                         }
