@@ -1,4 +1,3 @@
-using Chip8Compiler;
 using Xunit;
 
 namespace Chip8Compiler.Tests
