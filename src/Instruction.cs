@@ -17,6 +17,10 @@ namespace Chip8Compiler
     class Instruction
     {
         public string Instr { get; set; }
+        /// <summary>
+        /// Index of the source line that produced this entry, for Compile's error message.
+        /// </summary>
+        public int Line { get; set; }
         public char[] RawData
         {
             get { return _rawData; }

@@ -106,17 +106,17 @@ namespace Chip8Compiler
 
 
                 // Second pass: by now every label is in the jump table, so unfinished entries are
-                // encoded again in place.
-                _currentLine = 0;
+                // encoded again in place. The source line of each entry is kept for the error
+                // message.
                 for (int i = 0; i < _instructions.Count; i++)
                 {
+                    _currentLine = _instructions[i].Line;
                     // Passing the existing entry makes BuildInstruction fill it in without
                     // appending it or moving the address.
                     if (!_instructions[i].InstrOK) BuildInstruction(_instructions[i].Instr, _instructions[i]);
 
                     // Each entry is two bytes from 0x200, shown in hex, so entry 5 is shown as 20A.
                     hex += $"{i * 2 + 0x200:X} :\t{new string(_instructions[i].RawData)}\n";
-                    _currentLine++;
                 }
 
                 // Creates the output folder that SaveToCH8 writes into.
@@ -331,7 +331,7 @@ namespace Chip8Compiler
 
             for (int i = 0; i < s.Length; i += 2)
             {
-                var ins = new Instruction();
+                var ins = new Instruction { Line = _currentLine };
                 // The first character becomes the high byte and the next one the low byte.
                 ins._rawData = Helpers.ShortToHex((short)((s[i] << 8) | (byte)s[i + 1])).ToCharArray();
                 ins.InstrOK = true;
@@ -379,7 +379,7 @@ namespace Chip8Compiler
                 _jumpTable.Add(instrSplit[0].Substring(0, instrSplit[0].Length - 1), _memoryLocation + 0x200);
             else
             {
-                Instruction i = copyInstr == null ? new Instruction() : copyInstr;
+                Instruction i = copyInstr == null ? new Instruction { Line = _currentLine } : copyInstr;
 
                 switch (instrSplit[0])
                 {
