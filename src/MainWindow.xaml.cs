@@ -114,6 +114,8 @@ namespace Chip8Compiler
                     // Passing the existing entry makes BuildInstruction fill it in without
                     // appending it or moving the address.
                     if (!_instructions[i].InstrOK) BuildInstruction(_instructions[i].Instr, _instructions[i]);
+                    // An entry still unfinished names a label that is never defined.
+                    if (!_instructions[i].InstrOK) throw new ArgumentOutOfRangeException("Label not found !");
 
                     // Each entry is two bytes from 0x200, shown in hex, so entry 5 is shown as 20A.
                     hex += $"{i * 2 + 0x200:X} :\t{new string(_instructions[i].RawData)}\n";
