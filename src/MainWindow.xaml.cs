@@ -277,7 +277,6 @@ namespace Chip8Compiler
                 }
                 else if (instr.Access[1] == Register.V)
                 {
-                    var val = Helpers.IntToHex(instr.Value[1]).ToCharArray();
                     // Form 8XY4, register plus register.
                     instr._rawData = new char[4] { '8', Helpers.ToHexSingle(instr.Value[0]), Helpers.ToHexSingle(instr.Value[1]), '4' };
                 }
@@ -287,7 +286,6 @@ namespace Chip8Compiler
             {
                 if (instr.Access[1] == Register.V)
                 {
-                    var val = Helpers.IntToHex(instr.Value[1]).ToCharArray();
                     instr._rawData = new char[4] { 'F', '\0', '1', 'E' };
                     instr._rawData[1] = Helpers.ToHexSingle(instr.Value[1]);
                 }
