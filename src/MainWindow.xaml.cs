@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Shapes;
 using System.IO;
-using System.Windows.Media.Animation;
 using Microsoft.Win32;
 
 namespace Chip8Compiler
