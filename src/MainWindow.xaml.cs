@@ -68,9 +68,9 @@ namespace Chip8Compiler
                     return null;
                 }
 
-                using (StreamReader sw = new StreamReader(fileName))
+                using (StreamReader sr = new StreamReader(fileName))
                 {
-                    program.AddRange(sw.ReadToEnd().Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries));
+                    program.AddRange(sr.ReadToEnd().Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries));
                 }
 
                 inProgram.RemoveAt(0);
