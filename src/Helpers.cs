@@ -12,7 +12,7 @@ namespace Chip8Compiler
         public static bool IsRegister(string s, out int r)
         {
             r = 0;
-            if (s.StartsWith("#")) return ParseNumber($"h{s.Substring(1, s.Length - 1)}", out r);
+            if (s.StartsWith("#")) return ParseNumber($"h{s.Substring(1)}", out r);
             return false;
         }
 
