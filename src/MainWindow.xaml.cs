@@ -138,7 +138,7 @@ namespace Chip8Compiler
 
         void SaveToCH8()
         {
-            var file = new FileInfo(@"build/program.ch8");
+            var file = new FileInfo(@"Build/program.ch8");
 
             var fileStream = file.Open(FileMode.Create, FileAccess.Write);
 
